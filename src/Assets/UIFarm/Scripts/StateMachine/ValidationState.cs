@@ -1,0 +1,73 @@
+using UnityEngine;
+using MCT.UI;
+
+namespace MCT.StateMachine
+{
+    public class Validation : State
+    {
+        // Attributes
+        private bool _redo;
+        private bool _validate;
+
+        public Validation(SharedData sharedData) : base(sharedData)
+        {
+        }
+
+        public override void Enter()
+        {
+            _sharedData.ValidationPopup.QuitButtonOnClick.AddListener(OnQuitClicked);
+            _sharedData.ValidationPopup.RedoButtonOnClick.AddListener(OnRedoClicked);
+            _sharedData.ValidationPopup.ValidateButtonOnClick.AddListener(OnValidateClicked);
+
+            _sharedData.ValidationPopup.SetNextTranslationInfo(_sharedData.GetNextTranslationInfo(), _sharedData.CurrentTrialIndex == null ? null : (_sharedData.CurrentTrialIndex + 1) % 3);
+
+            _sharedData.ValidationPopup.Show();
+
+            Condition condition = _sharedData.UIConditions[_sharedData.CurrentConditionIndex.Value];
+
+            condition.UILineRendererDrawerLinkLeft.UnbindToLineRenderer();
+            condition.UILineRendererDrawerLinkRight.UnbindToLineRenderer();
+        }
+
+        public override StateBehaviour.State Process()
+        {
+            if (_validate)
+            {
+                return new ConditionChoice(_sharedData);
+            }
+            else if (_redo)
+            {
+                _sharedData.RedoTrial = true;
+                return new ConditionChoice(_sharedData);
+            }
+            else
+            {
+                return this;
+            }
+        }
+
+        public override void Exit()
+        {
+            _sharedData.ValidationPopup.QuitButtonOnClick.RemoveListener(OnQuitClicked);
+            _sharedData.ValidationPopup.RedoButtonOnClick.RemoveListener(OnRedoClicked);
+            _sharedData.ValidationPopup.ValidateButtonOnClick.RemoveListener(OnValidateClicked);
+
+            _sharedData.ValidationPopup.Hide();
+        }
+
+        public void OnValidateClicked()
+        {
+            _validate = true;
+        }
+
+        public void OnRedoClicked()
+        {
+            _redo = true;
+        }
+
+        public void OnQuitClicked()
+        {
+            _sharedData.QuitManager.Quit();
+        }
+    }
+}

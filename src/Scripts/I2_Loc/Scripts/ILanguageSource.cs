@@ -1,0 +1,10 @@
+using UnityEngine;
+using System.Xml.Serialization;
+
+namespace I2.Loc
+{
+	public interface ILanguageSource
+	{
+		LanguageSourceData SourceData { get; set; }
+	}
+}
