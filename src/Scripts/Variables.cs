@@ -21,19 +21,19 @@ namespace MCT
 
 		private Dictionary<int, Dictionary<int, Result>> Results = new Dictionary<int, Dictionary<int, Result>>();
 		private static Dictionary<AgeRange, Dictionary<ResultSection, float[]>> _norms = new Dictionary<AgeRange, Dictionary<ResultSection, float[]>>() {
-			{ AgeRange.Child, new Dictionary<ResultSection, float[]>() {
+			{ AgeRange.From20To59, new Dictionary<ResultSection, float[]>() {
 				{ ResultSection.ReactionTime_Left, new float[] { 0.2f, 0.15f, 0.14f, 0.2f, 0.16f, 0.16f } },
 				{ ResultSection.MeanVelocity_Top, new float[] { 6f, 13f, 16f, 8f, 15f, 16f } },
 				{ ResultSection.MeanVelocity_Bottom, new float[] { 0f, 1f, 1f, 0f, 2f, 4f }},
 				{ ResultSection.WeightSymmetry_Left, new float[] { 0.175f, 0.175f, 0.185f, 0.195f, 0.2f, 0.19f }},
 			}},
-			{ AgeRange.Teenager, new Dictionary<ResultSection, float[]>() {
+			{ AgeRange.From60To69, new Dictionary<ResultSection, float[]>() {
 				{ ResultSection.ReactionTime_Left, new float[] { 0.2f, 0.15f, 0.15f, 0.2f, 0.16f, 0.15f } },
 				{ ResultSection.MeanVelocity_Top, new float[] { 12f, 14f, 14f, 9f, 13f, 16f } },
 				{ ResultSection.MeanVelocity_Bottom, new float[] { 0f, 1f, 3f, 0f, 3f, 3f }},
 				{ ResultSection.WeightSymmetry_Left, new float[] { 0.155f, 0.16f, 0.17f, 0.19f, 0.195f, 0.19f }},
 			}},
-			{ AgeRange.Adult, new Dictionary<ResultSection, float[]>() {
+			{ AgeRange.From70To79, new Dictionary<ResultSection, float[]>() {
 				{ ResultSection.ReactionTime_Left, new float[] { 0.2f, 0.16f, 0.16f, 0.2f, 0.16f, 0.15f } },
 				{ ResultSection.MeanVelocity_Top, new float[] { 9f, 16f, 18f, 11f, 16f, 17f } },
 				{ ResultSection.MeanVelocity_Bottom, new float[] { 0f, 0f, 2f, 0f, 3f, 4f }},

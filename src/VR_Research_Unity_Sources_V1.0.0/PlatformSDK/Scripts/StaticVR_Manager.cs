@@ -79,10 +79,10 @@ namespace LorreNix.PlatformPackage
             }
 
             // we don't want to break the SDK
-            if (PlatformsConfiguration.Singleton.platformModel == PlatformModel.Undefined && File.Exists(Application.persistentDataPath + "/../GPData/StaticVRModel.settings"))
+            if (PlatformsConfiguration.Singleton.platformModel == PlatformModel.None && File.Exists(Application.persistentDataPath + "/../GPData/StaticVRModel.settings"))
             {
                 string text = File.ReadAllText(Application.persistentDataPath + "/../GPData/StaticVRModel.settings");
-                PlatformsConfiguration.Singleton.platformModel = text.ToLower().Contains("plus") ? PlatformModel.StaticVRPlus : text.ToLower().Contains("motion") ? PlatformModel.MotionVR : PlatformModel.StaticVR;
+                PlatformsConfiguration.Singleton.platformModel = text.ToLower().Contains("plus") ? PlatformModel.MotionVRPlus : text.ToLower().Contains("motion") ? PlatformModel.MotionVR : PlatformModel.StaticVR;
             }
             
 
@@ -197,7 +197,7 @@ namespace LorreNix.PlatformPackage
                     }
                 }
 
-                if (staticVRUsage == Usage.InternalSensors || (staticVRUsage == Usage.Optionnal && _portResearchStopWatch.IsRunning && _portResearchStopWatch.Elapsed.TotalSeconds > 15))
+                if (staticVRUsage == Usage.Disabled || (staticVRUsage == Usage.Optionnal && _portResearchStopWatch.IsRunning && _portResearchStopWatch.Elapsed.TotalSeconds > 15))
                 {
                     _portResearchStopWatch.Stop();
                     ClearAllSubThreads();
@@ -469,7 +469,7 @@ namespace LorreNix.PlatformPackage
                 return State.Searching;
             }
 
-            if (Singleton<StaticVR_Manager>.Instance.staticVRUsage == Usage.InternalSensors)
+            if (Singleton<StaticVR_Manager>.Instance.staticVRUsage == Usage.Disabled)
             {
                 return State.Disabled;
             }
