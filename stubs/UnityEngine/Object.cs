@@ -32,8 +32,8 @@ namespace UnityEngine
             if (go == null) { ((Component)o).Kill(); return; }
             foreach (var c in go.Components()) c.Kill();
             foreach (Transform child in go.transform) DestroyImmediate(child.gameObject);
-            go.transform.SetParent(null);
             go.destroyed = go.transform.destroyed = true;
+            go.transform.SetParent(null);
             lock (Registry) All.Remove(go);
         }
 
@@ -121,7 +121,7 @@ namespace UnityEngine
             foreach (Transform child in transform) if (child.gameObject.active) child.gameObject.Wake();
         }
 
-        void Disable()
+        internal void Disable()
         {
             foreach (var c in Components()) if (c is Behaviour b && b.enabled && c.awoken) c.Send("OnDisable");
             foreach (Transform child in transform) if (child.gameObject.active) child.gameObject.Disable();

@@ -15,15 +15,19 @@ namespace UnityEngine
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
-        // Keeps the local position and rotation.
+        // Keeps the local position and rotation; wakes or disables the object if its activity changes.
         public void SetParent(Transform p)
         {
+            var was = gameObject.activeInHierarchy;
             lock (Registry)
             {
                 if (parent != null) parent.children.Remove(this);
                 parent = p;
                 if (p != null) p.children.Add(this);
             }
+            if (destroyed || was == gameObject.activeInHierarchy) return;
+            if (was) gameObject.Disable();
+            else gameObject.Wake();
         }
 
         public Vector3 position
