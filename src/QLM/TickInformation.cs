@@ -71,7 +71,7 @@ namespace LorreNix.PlatformPackage {
             //  the constructor is used for the first data of the series.
             if (previousTick == -1)
             {
-                previousTick = ticks;
+                previousTick = GetValueFromInformation(hexList, 3, 2);
                 previousDate = DateTime.Now;
             }
             // ticks is the 3rd measure of a minus positive measure series from the serial connection

@@ -60,7 +60,7 @@ namespace LorreNix.PlatformPackage
                     return;
                 }
 
-                List<Vector2> points = new List<Vector2> { new Vector2(0, values[0].Item2) };
+                List<Vector2> points = new List<Vector2> { new Vector2(0, values[0].Item2 / 2 + 0.5f) };
 
                 foreach (Tuple<DateTime, float> keyValue in values)
                 {
