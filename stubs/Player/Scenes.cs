@@ -49,23 +49,29 @@ public static partial class Scenes
         Button("StartButton", tests, "Start the MCT", () => menu.StartButton(1));
 
         MenuButton("Button_Shortcuts", left, "Shortcuts");
-        var shortcuts = Go("Panel_Shortcuts", panels);
-        var raccourcis = shortcuts.AddComponent<UI_Raccourcis>();
-        raccourcis.content = Go("Pages", shortcuts);
-        for (int i = 1; i <= 3; i++) Label("Page_" + i, raccourcis.content, "Shortcut page " + i);
-        raccourcis.leftArrow = Button("Previous", shortcuts, "<", raccourcis.Previous).gameObject;
-        raccourcis.rightArrow = Button("Next", shortcuts, ">", raccourcis.Next).gameObject;
+        Shortcuts("Panel_Shortcuts", panels);
 
         Button("QuitButton", menuObject, "Quit", menu.QuitButton);
 
         var templates = Go("Templates", menuObject);
         menu.template_button = MenuButton("Template_Button", templates, "");
         menu.template_panel = Go("Template_Panel", templates);
-        menu.template_panelShotcuts = Go("Template_PanelShortcuts", templates);
+        menu.template_panelShotcuts = Shortcuts("Template_PanelShortcuts", templates);
         templates.SetActive(false);
 
         var fps = Go("FPSCounterPanel").AddComponent<FPSCounterPanel>();
         fps.TextValue = Label("FPSText", fps.gameObject, "");
+    }
+
+    static GameObject Shortcuts(string name, GameObject parent)
+    {
+        var panel = Go(name, parent);
+        var raccourcis = panel.AddComponent<UI_Raccourcis>();
+        raccourcis.content = Go("Pages", panel);
+        for (int i = 1; i <= 3; i++) Label("Page_" + i, raccourcis.content, "Shortcut page " + i);
+        raccourcis.leftArrow = Button("Previous", panel, "<", raccourcis.Previous).gameObject;
+        raccourcis.rightArrow = Button("Next", panel, ">", raccourcis.Next).gameObject;
+        return panel;
     }
 
     static GameObject Go(string name, GameObject parent = null)
