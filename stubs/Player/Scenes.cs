@@ -108,11 +108,9 @@ public static partial class Scenes
         return button.gameObject;
     }
 
-    // Sets a serialized field, private or not, as the scene file would.
+    // Sets a private serialized field as the scene file would.
     static void Set(object target, string field, object value)
     {
-        var type = target.GetType();
-        while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null) type = type.BaseType;
-        type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 }
