@@ -64,6 +64,10 @@ public class MCTFlowTests : IDisposable
         Assert.Equal(result.WeightSymmetry.ToString("F2"), SymmetryCell);
         Assert.Equal(StatusChanger.StatusTypes.Done, _data.UIConditions[0].StatusChangers[0].Status);
         Assert.Equal("Next: Small forward translation, trial 2", GameObject.Find("NextTranslation").GetComponent<Text>().text);
+        // The trial's trace stays on its condition's graph: the left COP centred all along, from its first point
+        var trace = _data.UIConditions[0].UILineRendererDrawerLinkLeft.Graph.Points;
+        Assert.True(trace.Length > 10);
+        Assert.All(trace, p => Assert.Equal(.5, p.y, 2));
 
         Click("Validation_Validate");
         Assert.False(Shown("ValidationPopup"));

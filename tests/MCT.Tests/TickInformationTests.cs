@@ -29,6 +29,12 @@ namespace MCT.Tests
             Assert.InRange((tick.realTime - new DateTime(2024, 1, 1)).TotalMilliseconds, 13, 1251 * TickInformation.TickToMillisecond);
             Assert.Equal(490, previousTick);
             Assert.True(previousDate >= before);
+
+            // The first frame of a series is its own baseline: timed now, not ahead by its tick count
+            previousTick = -1;
+            var first = new TickInformation(Frame(18000), ref previousTick, ref previousDate);
+            Assert.Equal(18000, previousTick);
+            Assert.InRange((first.realTime - DateTime.Now).TotalMilliseconds, -1000, 1);
         }
 
         [Fact]
