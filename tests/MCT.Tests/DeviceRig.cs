@@ -82,7 +82,8 @@ public sealed class DeviceRig : IDisposable
 
     public void Dispose()
     {
-        foreach (var process in _processes)
+        // the devices before their pseudo-terminals, which would end them first
+        foreach (var process in Enumerable.Reverse(_processes))
         {
             if (!process.HasExited) process.Kill();
             process.WaitForExit();
