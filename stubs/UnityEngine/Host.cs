@@ -15,6 +15,8 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, Action>> Scenes = new List<KeyValuePair<string, Action>>();
         static int pendingScene = -1;
         internal static int frame;
+        // The thread that loads the scenes and runs the frames; none until then, and after a Reset.
+        internal static Thread mainThread;
 
         public static int ActiveScene { get; private set; } = -1;
         public static bool HasQuit { get; private set; }
@@ -33,6 +35,7 @@ namespace UnityEngine
 
         public static void LoadScene(int index)
         {
+            mainThread = Thread.CurrentThread;
             DestroyAll();
             Time.timeSinceLevelLoad = 0;
             ActiveScene = index;
@@ -41,6 +44,7 @@ namespace UnityEngine
 
         public static void Frame(float deltaTime)
         {
+            mainThread = Thread.CurrentThread;
             frame++;
             Time.deltaTime = deltaTime;
             Time.smoothDeltaTime = Time.smoothDeltaTime == 0 ? deltaTime : Time.smoothDeltaTime + (deltaTime - Time.smoothDeltaTime) * 0.2f;
@@ -104,6 +108,7 @@ namespace UnityEngine
             HasQuit = false;
             pendingScene = ActiveScene = -1;
             Time.deltaTime = Time.smoothDeltaTime = Time.time = Time.timeSinceLevelLoad = 0;
+            mainThread = null;
         }
 
         static Component[] Components()

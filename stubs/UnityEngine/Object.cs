@@ -1,10 +1,11 @@
-// Stand-in for the Unity engine API: Object, GameObject, Component, Behaviour, MonoBehaviour and the message calls.
+// Stand-in for the Unity engine API: Object, GameObject, Component, Behaviour, MonoBehaviour, the message calls and UnityException.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -37,10 +38,19 @@ namespace UnityEngine
             lock (Registry) All.Remove(go);
         }
 
+        // As in Unity: finding or creating objects off the main thread (the one the host runs on) throws.
+        internal static void MainThreadOnly(string what)
+        {
+            var main = Host.mainThread;
+            if (main != null && main != Thread.CurrentThread)
+                throw new UnityException(what + " can only be called from the main thread.");
+        }
+
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
+            MainThreadOnly("FindObjectsOfType");
             lock (Registry)
                 return All.Where(g => g.activeInHierarchy).SelectMany(g => new Object[] { g }.Concat(g.components)).OfType<T>().ToArray();
         }
@@ -91,6 +101,7 @@ namespace UnityEngine
 
         public GameObject(string name = "New Game Object")
         {
+            MainThreadOnly("new GameObject");
             this.name = name;
             transform = new Transform { gameObject = this, awoken = true };
             components.Add(transform);
@@ -133,6 +144,7 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            MainThreadOnly("AddComponent");
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             Serialization.Init(c, 0);
@@ -170,6 +182,11 @@ namespace UnityEngine
         {
             lock (Registry) return All.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         }
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
     }
 
     public class Component : Object

@@ -11,7 +11,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // The player's MCT scene against the device stand-ins (10 kg on each plate sensor): a trial from the Start click,
-// then the flow of issue 3 (validate, redo, interruption, autovalidation, the last trial to End).
+// then the flow of issue 3 (validate, redo, interruption, autovalidation, the last trial to End) and the quit once it is left.
 public class MCTFlowTests : IDisposable
 {
     readonly DeviceRig _rig = new DeviceRig(10);
@@ -112,5 +112,16 @@ public class MCTFlowTests : IDisposable
         Assert.True(Host.RunUntil(() => state.GetValue(machine) is End, 20));
         Assert.NotNull(Variables.Instance.GetResult(5, 2));
         Assert.False(Shown("InterruptionButton") || Shown("ValidationPopup"));
+    }
+
+    [Fact]
+    public void BackInTheMenuWithEscapeTheProgramStillQuits()
+    {
+        Assert.True(Host.RunUntil(() => _rig.Scn6Log.Contains("INIT_SCN6"), 20));
+        Input.PressKey(KeyCode.Escape);
+        Assert.True(Host.RunUntil(() => Host.ActiveScene == 0, 5));
+        Host.RunFor(1);
+        Application.Quit();
+        Assert.True(Host.RunUntil(() => Host.HasQuit, 5));
     }
 }

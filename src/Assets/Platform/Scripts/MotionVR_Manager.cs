@@ -1091,5 +1091,10 @@ namespace LorreNix.PlatformPackage
             _shutdownInProgress = true;
             return false;
         }
+
+        private void OnDestroy()
+        {
+            Application.wantsToQuit -= WantsToQuit;
+        }
     }
 }
