@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, Action>> Scenes = new List<KeyValuePair<string, Action>>();
         static int pendingScene = -1;
         internal static int frame;
-        // The thread that loads the scenes and runs the frames; none until then, and after a Reset.
+        // The thread that loads the scenes, runs the frames and resets the host; none until then.
         internal static Thread mainThread;
 
         public static int ActiveScene { get; private set; } = -1;
@@ -108,7 +108,7 @@ namespace UnityEngine
             HasQuit = false;
             pendingScene = ActiveScene = -1;
             Time.deltaTime = Time.smoothDeltaTime = Time.time = Time.timeSinceLevelLoad = 0;
-            mainThread = null;
+            mainThread = Thread.CurrentThread;
         }
 
         static Component[] Components()
