@@ -63,6 +63,7 @@ namespace MCT
             float l = StaticVR_Manager.GetWeight_LeftPlatform(PlatformWeightFlag.Total);
             float r = StaticVR_Manager.GetWeight_RightPlatform(PlatformWeightFlag.Total);
             float st = l + r;
+            if (st <= 0) return (0, 0);
             return (l / st, r / st);
         }
 

@@ -30,7 +30,7 @@ namespace UnityEngine
         {
             if (!o) return;
             var go = o as GameObject;
-            if (go == null) { ((Component)o).Kill(); return; }
+            if (go == null) { if (o is Component component) component.Kill(); else o.destroyed = true; return; }
             foreach (var c in go.Components()) c.Kill();
             foreach (Transform child in go.transform) DestroyImmediate(child.gameObject);
             go.destroyed = go.transform.destroyed = true;

@@ -41,6 +41,8 @@ public class MCTFlowTests : IDisposable
         Host.RunFor(.1f);
     }
 
+    static object State => typeof(MCTStateMachine).GetField("_state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Object.FindObjectOfType<MCTStateMachine>());
+
     static string SymmetryCell => Object.FindObjectOfType<ResultTabular>().Rows[0].Cells[4].text;
 
     [Fact]
@@ -91,7 +93,11 @@ public class MCTFlowTests : IDisposable
         Assert.True(Host.RunUntil(() => Shown("InterruptionButton"), 10));
         Assert.Equal(0, _data.CurrentTrialIndex);
 
+        // interrupted in its stabilization, the trial keeps no result and is not done
+        Assert.True(Host.RunUntil(() => State is PatientStabilization, 10));
         Click("InterruptionButton");
+        Assert.Null(Variables.Instance.GetResult(0, 0));
+        Assert.Equal(StatusChanger.StatusTypes.Current, _data.UIConditions[0].StatusChangers[0].Status);
         Click("Interruption_Quit");
         Assert.True(Host.RunUntil(() => Host.ActiveScene == 0, 5));
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "Results", "Results.png")));
@@ -107,9 +113,7 @@ public class MCTFlowTests : IDisposable
         Assert.True(Host.RunUntil(() => _data.CurrentTrialIndex == 2, 40));
         Assert.NotNull(Variables.Instance.GetResult(5, 1));
 
-        var machine = Object.FindObjectOfType<MCTStateMachine>();
-        var state = typeof(MCTStateMachine).GetField("_state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        Assert.True(Host.RunUntil(() => state.GetValue(machine) is End, 20));
+        Assert.True(Host.RunUntil(() => State is End, 20));
         Assert.NotNull(Variables.Instance.GetResult(5, 2));
         Assert.False(Shown("InterruptionButton") || Shown("ValidationPopup"));
     }

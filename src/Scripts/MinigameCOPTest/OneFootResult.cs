@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 
 namespace MCT
@@ -12,6 +13,7 @@ namespace MCT
             get => new OneFootResult
             {
                 ReactionTime = 0,
+                EndPhaseTime = 0,
                 VelocityTop = 0,
                 VelocityBottom = 0,
             };
@@ -23,6 +25,7 @@ namespace MCT
         public static OneFootResult operator +(OneFootResult a, OneFootResult b) => new OneFootResult
         {
             ReactionTime = a.ReactionTime + b.ReactionTime,
+            EndPhaseTime = a.EndPhaseTime + b.EndPhaseTime,
             VelocityTop = a.VelocityTop + b.VelocityTop,
             VelocityBottom = a.VelocityBottom + b.VelocityBottom,
         };
@@ -30,12 +33,13 @@ namespace MCT
         public static OneFootResult operator *(OneFootResult a, float multiplier) => new OneFootResult
         {
             ReactionTime = a.ReactionTime * multiplier,
+            EndPhaseTime = a.EndPhaseTime * multiplier,
             VelocityTop = a.VelocityTop * multiplier,
             VelocityBottom = a.VelocityBottom * multiplier,
         };
 
         public static OneFootResult operator /(OneFootResult a, float divider) => a * (1 / divider);
 
-        public string ToJson() => $"{{ \"reaction_time\": {ReactionTime}, \"end_phase_time\": {EndPhaseTime}, \"velocity_top\": {VelocityTop}, \"velocity_bottom\": {VelocityBottom} }}";
+        public string ToJson() => FormattableString.Invariant($"{{ \"reaction_time\": {ReactionTime}, \"end_phase_time\": {EndPhaseTime}, \"velocity_top\": {VelocityTop}, \"velocity_bottom\": {VelocityBottom} }}");
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 
 namespace MCT
@@ -58,6 +59,6 @@ namespace MCT
 
         public static Result operator /(Result a, float divider) => a * (1 / divider);
 
-        public string ToJson() => $"{{ \"left\": {FootResults.Left.ToJson()}, \"right\": {FootResults.Right.ToJson()}, \"weight_symmetry\": {WeightSymmetry} }}";
+        public string ToJson() => FormattableString.Invariant($"{{ \"left\": {FootResults.Left.ToJson()}, \"right\": {FootResults.Right.ToJson()}, \"weight_symmetry\": {WeightSymmetry} }}");
     }
 }

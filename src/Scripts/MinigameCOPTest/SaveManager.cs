@@ -43,6 +43,7 @@ namespace MCT
 
                 string name = LocalizationManager.CurrentLanguage == "French" ? info.FrenchName : info.EnglishName;
                 File.WriteAllBytes(Path.Combine(folder, name + ".png"), texture.EncodeToPNG());
+                Destroy(texture);
 
                 Destroy(clone);
             }
@@ -93,6 +94,7 @@ namespace MCT
                     cropped.SetPixel(x, y, texture.GetPixel(minX + x, minY + y));
 
             cropped.Apply();
+            Destroy(texture);
             return cropped;
         }
     }

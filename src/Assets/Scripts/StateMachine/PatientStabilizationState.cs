@@ -35,22 +35,27 @@ namespace MCT.StateMachine
             Condition condition = _sharedData.UIConditions[_sharedData.CurrentConditionIndex.Value];
             condition.ProgressBar.TweenTo(_initProgress + ProgressPart, animate: true);
 
-            condition.StatusChangers[_sharedData.CurrentTrialIndex.Value].Status = StatusChanger.StatusTypes.Done;
+            if (!_interrupted)
+                condition.StatusChangers[_sharedData.CurrentTrialIndex.Value].Status = StatusChanger.StatusTypes.Done;
 
             condition.COPLeft.gameObject.SetActive(false);
             condition.COPRight.gameObject.SetActive(false);
 
             Singleton<StatokinesigramManager>.Instance.StopRecording();
 
-            Result result = ComputeResults(_sharedData.ConditionIsForward);
-            Debug.Log(result);
-            Singleton<Variables>.Instance.SetResult(_sharedData.CurrentConditionIndex.Value,
-                _sharedData.CurrentTrialIndex.Value, result);
+            // An interrupted trial's recording is incomplete: it gives no result
+            if (!_interrupted)
+            {
+                Result result = ComputeResults(_sharedData.ConditionIsForward);
+                Debug.Log(result);
+                Singleton<Variables>.Instance.SetResult(_sharedData.CurrentConditionIndex.Value,
+                    _sharedData.CurrentTrialIndex.Value, result);
 
-            Singleton<ResultsSetter>.Instance.SetResult(
-                _sharedData.CurrentConditionIndex.Value,
-                Singleton<Variables>.Instance.GetConditionAveragedResult(_sharedData.CurrentConditionIndex.Value)
-            );
+                Singleton<ResultsSetter>.Instance.SetResult(
+                    _sharedData.CurrentConditionIndex.Value,
+                    Singleton<Variables>.Instance.GetConditionAveragedResult(_sharedData.CurrentConditionIndex.Value)
+                );
+            }
 
             Singleton<StatokinesigramManager>.Instance.ClearRecords();
 
