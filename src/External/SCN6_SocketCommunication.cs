@@ -107,7 +107,8 @@ namespace LorreNix.PlatformPackage
                 returnString += (returnString.Length > 0 ? "\n" : "") + "Can't close server.";
             }
 
-            await Task.Run(() => _socket.Close()); // The send could be closed during the task wait
+            await Task.Run(() => _socket?.Close()); // The send could be closed during the task wait
+            _socket = null; // A new initialization connects again
             return returnString;
         }
         private SemaphoreSlim _sendSemaphore = new SemaphoreSlim(0, 1);
@@ -117,7 +118,11 @@ namespace LorreNix.PlatformPackage
             {
                 if (preventRepeat && _lastOrder == messageType) return _lastDataReturn;
                 await _sendSemaphore.WaitAsync();
-                if (_cancelAllPendingTasks) return false; // Release and ask for quit
+                if (_cancelAllPendingTasks) // Release and ask for quit
+                {
+                    _sendSemaphore.Release();
+                    return false;
+                }
             }
             _lastOrder = messageType;
 
@@ -200,6 +205,7 @@ namespace LorreNix.PlatformPackage
                     s = tempSocket;
                     break;
                 }
+                tempSocket.Close();
             }
             return s;
         }
@@ -218,6 +224,7 @@ namespace LorreNix.PlatformPackage
         {
             IPGlobalProperties ipGlobalProperties = IPGlobalProperties.GetIPGlobalProperties();
             TcpConnectionInformation[] tcpConnInfoArray = ipGlobalProperties.GetActiveTcpConnections();
+            if (ipGlobalProperties.GetActiveTcpListeners().Any(endPoint => endPoint.Port == port)) return false;
 
             foreach (TcpConnectionInformation info in tcpConnInfoArray)
             {
@@ -243,7 +250,7 @@ namespace LorreNix.PlatformPackage
             killProcess.Start();
             killProcess.WaitForExit();
 
-            Process process = new Process();
+            Process process = null;
             ProcessStartInfo startInfo2 = new ProcessStartInfo
             {
                 FileName = (_useStreamingAssets ? Application.streamingAssetsPath + @"\" : "") +  _scn6ServerPath,
@@ -295,13 +302,15 @@ namespace LorreNix.PlatformPackage
                 _state = State.Disconnected;
                 return "Can't connect to server socket.";
             }
+            _socket.ReceiveTimeout = (int)ReceiveTimeout;
+            _socket.SendTimeout = (int)SendTimeout;
             return "";
         }
         private void SendData(string msg)
         {
             try
             {
-                _socket.Send(Encoding.ASCII.GetBytes(msg + "."));
+                _socket?.Send(Encoding.ASCII.GetBytes(msg + "."));
             }
             catch (System.ObjectDisposedException)
             {
@@ -320,11 +329,13 @@ namespace LorreNix.PlatformPackage
             try
             {
                 byte[] buffer = new byte[_messageSize];
-                int bytesRead = await Task.Run(() => _socket.Receive(buffer));
+                Socket socket = _socket; // null once a send failed: no reply comes
+                if (socket == null) return "";
+                int bytesRead = await Task.Run(() => socket.Receive(buffer));
                 if (bytesRead <= 0) return "";
-                string returnString = Encoding.ASCII.GetString(buffer);
+                string returnString = Encoding.ASCII.GetString(buffer, 0, bytesRead);
                 if(returnString.Count(c => c == '.') > 1) {
-                    string[] splitResult = returnString.Split('.');
+                    string[] splitResult = returnString.Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string message in splitResult.Skip(1))
                     {
                         _pendingReceivedMessages.Enqueue(message);
