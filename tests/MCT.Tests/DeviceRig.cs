@@ -15,7 +15,7 @@ public sealed class DeviceRig : IDisposable
     readonly string _run = Path.Combine(Path.GetTempPath(), "mct-run-" + Guid.NewGuid().ToString("N"));
     readonly List<Process> _processes = new List<Process>();
     readonly List<string> _links = new List<string>();
-    readonly Process _left, _right;
+    readonly Process _left, _right, _motionVRLink;
     readonly StringBuilder _motionVR = new StringBuilder();
 
     public DeviceRig(float kgPerSensor = 0)
@@ -26,7 +26,7 @@ public sealed class DeviceRig : IDisposable
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SCN6_server.exe"), Path.Combine(bin, "SCN6_server.exe"));
         Pair("/dev/ttyUSB40", Path.Combine(_run, "plateL"));
         Pair("/dev/ttyUSB41", Path.Combine(_run, "plateR"));
-        Pair(Path.Combine(Directory.GetCurrentDirectory(), @"\\.\COM8"), Path.Combine(_run, "motionvr"));
+        _motionVRLink = Pair(Path.Combine(Directory.GetCurrentDirectory(), @"\\.\COM8"), Path.Combine(_run, "motionvr"));
         string kg = string.Join(" ", Enumerable.Repeat(kgPerSensor.ToString(System.Globalization.CultureInfo.InvariantCulture), 4));
         _left = Start("plate KFORCEPlateL " + Path.Combine(_run, "plateL") + " " + kg);
         _right = Start("plate KFORCEPlateR " + Path.Combine(_run, "plateR") + " " + kg);
@@ -55,12 +55,16 @@ public sealed class DeviceRig : IDisposable
         (left ? _left : _right).StandardInput.WriteLine(FormattableString.Invariant($"{fl} {fr} {rl} {rr}"));
     }
 
-    void Pair(string link, string peer)
+    // The MotionVR cable pulled out: its port gives errors.
+    public void UnplugMotionVR() { _motionVRLink.Kill(); }
+
+    Process Pair(string link, string peer)
     {
         _links.Add(link);
         // a backslash is unescaped by Mono's argument parsing, then by socat
-        Run("socat", $"pty,raw,echo=0,link={link.Replace(@"\", @"\\\\")} pty,raw,echo=0,link={peer}");
+        var socat = Run("socat", $"pty,raw,echo=0,link={link.Replace(@"\", @"\\\\")} pty,raw,echo=0,link={peer}");
         for (int i = 0; i < 100 && !(File.Exists(link) && File.Exists(peer)); i++) Thread.Sleep(50);
+        return socat;
     }
 
     Process Start(string arguments)

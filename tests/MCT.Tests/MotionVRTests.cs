@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using LorreNix.PlatformPackage;
 using UnityEngine;
 using Xunit;
@@ -76,5 +78,21 @@ public class MotionVRTests : IDisposable
         MotionVR_Manager.MoveToEmergencyBottom();
         Assert.True(Reach(50, 50, 50, 50));
         Assert.DoesNotContain("bad frame", _rig.MotionVROutput);
+
+        // unplugged, the port that no longer takes the frames is closed, not left held
+        var port = (SerialPort)typeof(MotionVR_Manager).GetField("_serialPort_motionVR", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+        _rig.UnplugMotionVR();
+        Assert.True(Host.RunUntil(() => !port.IsOpen, 5));
+    }
+
+    [Fact]
+    public void WithNothingToShutDownTheProgramQuits()
+    {
+        PlatformsConfiguration.path = Path.Combine(Host.DataPath, "platforms.cfg");
+        PlatformsConfiguration.Singleton = null;
+        new GameObject().AddComponent<MotionVR_Manager>(); // never activated
+        Application.Quit();
+        Assert.True(Host.RunUntil(() => Host.HasQuit, 2));
+        Assert.True(File.Exists(PlatformsConfiguration.path));
     }
 }

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -216,8 +217,9 @@ namespace LorreNix.PlatformPackage
             string overridePath = Application.streamingAssetsPath + "/SCN6/override_max_surge.cfg";
             if (File.Exists(overridePath))
             {
-                if (int.TryParse(File.ReadAllText(overridePath), out _maxSurge))
+                if (int.TryParse(File.ReadAllText(overridePath), out int maxSurge))
                 {
+                    _maxSurge = maxSurge;
                     Debug.Log($"[MotionVR] MotionVR+ actuator max surge clamped to {this._maxSurge}");
                 }
                 else
@@ -517,7 +519,7 @@ namespace LorreNix.PlatformPackage
                                     _motionVRInitializationStopWatch.Stop();
 
                                     // Restore state
-                                    OpenSerialPort_MotionVR(8);
+                                    if (!_serialPort_motionVR.IsOpen) _serialPort_motionVR = OpenSerialPort_MotionVR(8);
                                     SendInitToMotionVR(1f);
                                 }
                             }
@@ -529,7 +531,7 @@ namespace LorreNix.PlatformPackage
                                 if (!_motionVRInitializationStopWatch.IsRunning)
                                 {
                                     _motionVRInitializationStopWatch.Restart();
-                                    OpenSerialPort_MotionVR(8);
+                                    if (!_serialPort_motionVR.IsOpen) _serialPort_motionVR = OpenSerialPort_MotionVR(8);
                                     SendInitToMotionVR(0.02f);
                                     SendRawDataToMotionVR(new int[4]);
                                 }
@@ -541,7 +543,7 @@ namespace LorreNix.PlatformPackage
                                         {
                                             _serialPort_motionVR.Close();
                                         }
-                                        _hasMotionVREndedItsClosure = false;
+                                        _hasMotionVREndedItsClosure = true;
                                         _shutdowned = _isMotionVRPlusInitialized ? _hasMotionVRPlusEndedItsClosure : true;
                                         Application.Quit();
                                     }
@@ -777,6 +779,7 @@ namespace LorreNix.PlatformPackage
             _isMotionVRConnected = false;
             _motionVRPortResearchEnabled = true;
             _motionVRPortResearchStopWatch.Restart();
+            if (_serialPort_motionVR != null && _serialPort_motionVR.IsOpen) _serialPort_motionVR.Close();
             _serialPort_motionVR = null;
         }
 
@@ -905,7 +908,8 @@ namespace LorreNix.PlatformPackage
                         {
                             _hasMotionVRPlusStartedItsClosure = true;
                             _hasMotionVRPlusEndedItsClosure = false;
-                            SCN6SocketCommunication.Close(false).ContinueWith((_) =>
+                            // An emergency stop has already closed the connection
+                            (SCN6SocketCommunication?.Close(false) ?? Task.FromResult("")).ContinueWith((_) =>
                             {
                                 _hasMotionVRPlusEndedItsClosure = true;
                                 _shutdowned = _isMotionVRInitialized ? _hasMotionVREndedItsClosure : true;
@@ -928,8 +932,8 @@ namespace LorreNix.PlatformPackage
 
             if (_isMotionVRPlusInitialized || _isMotionVRPlusInitializing)
             {
-                _isMotionVRPlusInitialized = true;
-                _isMotionVRPlusInitializing = true;
+                _isMotionVRPlusInitialized = false;
+                _isMotionVRPlusInitializing = false;
                 _motionVRPlusPortResearchStopWatch.Stop();
                 _motionVRPlusPortResearchEnabled = false;
                 if (SCN6SocketCommunication != null) SCN6SocketCommunication.Close(false);
@@ -1074,8 +1078,8 @@ namespace LorreNix.PlatformPackage
             if (_shutdowned)
             {
                 _stopThreads = true;
-                _motionVRThreadController.StopThread();
-                _motionVRPlusThreadController.StopThread();
+                _motionVRThreadController?.StopThread();
+                _motionVRPlusThreadController?.StopThread();
 
                 if (_serialPort_motionVR != null && _serialPort_motionVR.IsOpen)
                 {
@@ -1089,7 +1093,10 @@ namespace LorreNix.PlatformPackage
         {
             if (_shutdowned) return true;
             _shutdownInProgress = true;
-            return false;
+            // Nothing to shut down: no MotionVR initialized or initializing, no MotionVR+ thread to close its server
+            _shutdowned = !_isMotionVRInitialized && !_isMotionVRInitializing
+                && (motionVRPlusUsage == Usage.Disabled || _motionVRPlusThreadController == null || !_motionVRPlusThreadController.IsRunning());
+            return _shutdowned;
         }
 
         private void OnDestroy()

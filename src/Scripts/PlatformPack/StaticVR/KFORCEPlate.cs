@@ -266,7 +266,7 @@ namespace LorreNix.PlatformPackage
 			_lastPortName			= portName;
 			_serialPort				= serialPort;
 			if(verbose)
-				Debug.Log("[StaticVR] Init platform at " + portName + " (" + (serialPort != null && serialPort.IsOpen) + ", " + serialPort.PortName + ")");
+				Debug.Log("[StaticVR] Init platform at " + portName + " (" + (serialPort != null && serialPort.IsOpen) + ", " + serialPort?.PortName + ")");
 		}
 
 		#endregion // Setter

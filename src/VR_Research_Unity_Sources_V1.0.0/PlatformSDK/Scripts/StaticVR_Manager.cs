@@ -42,7 +42,7 @@ namespace LorreNix.PlatformPackage
 
             private float GetCogAxis(float leftDelta, float leftWeight, float rightDelta, float rightWeight, float size, float totalSpace)
             {
-                if (leftWeight + rightWeight < 2) { return 0; }
+                if (leftWeight + rightWeight < 2) { return 0.5f; }
 
                 float leftETotalBarre = leftDelta * size / totalSpace;
                 float rightETotalBarre = 1 - (size / totalSpace) + rightDelta * size / totalSpace;
@@ -149,7 +149,7 @@ namespace LorreNix.PlatformPackage
         {
             if (GetState() == State.Disconnected)
             {
-                Singleton<StaticVR_Manager>.Instance._portResearchStopWatch.Restart();
+                Singleton<StaticVR_Manager>.Instance._portResearchStopWatch?.Restart();
             }
         }
 
@@ -227,21 +227,24 @@ namespace LorreNix.PlatformPackage
 
                             string[] ports = SerialPort.GetPortNames();
 
-                            foreach (string portName in ports)
+                            lock (_serialPortThreads) // The search threads remove their own entries
                             {
-                                string serialPortName = portName;
-                                if (!_serialPortThreads.ContainsKey(serialPortName))
+                                foreach (string portName in ports)
                                 {
-                                    Thread serialPortThread = new Thread(() => SearchForPlatform(serialPortName));
-
+                                    string serialPortName = portName;
                                     if (!_serialPortThreads.ContainsKey(serialPortName))
                                     {
-                                        _serialPortThreads.Add(serialPortName, serialPortThread);
-                                        serialPortThread.Start();
-                                    }
-                                    else if (verbose)
-                                    {
-                                        Debug.LogWarning("[StaticVR] Micro thread already opened on port : " + serialPortName);
+                                        Thread serialPortThread = new Thread(() => SearchForPlatform(serialPortName));
+
+                                        if (!_serialPortThreads.ContainsKey(serialPortName))
+                                        {
+                                            _serialPortThreads.Add(serialPortName, serialPortThread);
+                                            serialPortThread.Start();
+                                        }
+                                        else if (verbose)
+                                        {
+                                            Debug.LogWarning("[StaticVR] Micro thread already opened on port : " + serialPortName);
+                                        }
                                     }
                                 }
                             }
@@ -278,7 +281,7 @@ namespace LorreNix.PlatformPackage
                 // Skip COM8 used by xbox kinect
                 if (portName.EndsWith("COM8") || portName.EndsWith("COM9"))
                 {
-                    _serialPortThreads.Remove(portName);
+                    lock (_serialPortThreads) _serialPortThreads.Remove(portName);
                     if (Singleton<StaticVR_Manager>.Instance.verbose)
                     {
                         Debug.LogWarning("[StaticVR] Skipped thread on port " + portName);
@@ -289,7 +292,7 @@ namespace LorreNix.PlatformPackage
                 // Skip port already joined
                 if (_leftPlatform.IsPortOpen() && _leftPlatform.GetPortName().EndsWith(portName))
                 {
-                    _serialPortThreads.Remove(portName);
+                    lock (_serialPortThreads) _serialPortThreads.Remove(portName);
                     if (Singleton<StaticVR_Manager>.Instance.verbose)
                     {
                         Debug.LogWarning("[StaticVR] Skipped thread on port " + portName + " (left plaftorm already opened on it)");
@@ -299,7 +302,7 @@ namespace LorreNix.PlatformPackage
 
                 if (_rightPlatform.IsPortOpen() && _rightPlatform.GetPortName().EndsWith(portName))
                 {
-                    _serialPortThreads.Remove(portName);
+                    lock (_serialPortThreads) _serialPortThreads.Remove(portName);
                     if (Singleton<StaticVR_Manager>.Instance.verbose)
                     {
                         Debug.LogWarning("[StaticVR] Skipped thread on port " + portName + " (right plaftorm already opened on it)");
@@ -360,6 +363,7 @@ namespace LorreNix.PlatformPackage
             }
             catch (ThreadAbortException)
             {
+                Thread.ResetAbort(); // Go on closing the port
                 if (Singleton<StaticVR_Manager>.Instance.verbose)
                 {
                     Debug.LogWarning("Research abort on port " + portName);
@@ -378,9 +382,12 @@ namespace LorreNix.PlatformPackage
                 serialPort.Close();
             }
 
-            if (_serialPortThreads.ContainsKey(portName))
+            lock (_serialPortThreads)
             {
-                _serialPortThreads.Remove(portName);
+                if (_serialPortThreads.ContainsKey(portName))
+                {
+                    _serialPortThreads.Remove(portName);
+                }
             }
             if (Singleton<StaticVR_Manager>.Instance.verbose) { Debug.Log("[StaticVR] Close micro thread on port " + portName); }
         }
@@ -428,7 +435,9 @@ namespace LorreNix.PlatformPackage
                         Debug.Log("Clear all sub-threads");
                     }
 
-                    foreach (Thread t in _serialPortThreads.Values.ToList())
+                    List<Thread> threads;
+                    lock (_serialPortThreads) threads = _serialPortThreads.Values.ToList();
+                    foreach (Thread t in threads)
                     {
                         if (t != null)
                         {
@@ -438,7 +447,7 @@ namespace LorreNix.PlatformPackage
                 }
             }
 
-            _serialPortThreads.Clear();
+            lock (_serialPortThreads) _serialPortThreads.Clear();
         }
 
         internal static void SendMessageToPort(SerialPort serialPort, StaticVRByteCode message)
@@ -647,7 +656,7 @@ namespace LorreNix.PlatformPackage
             _leftPlatform.Disable();
             _rightPlatform.Disable();
 
-            _staticVRResearchThreadController.StopThread();
+            _staticVRResearchThreadController?.StopThread();
         }
 
         internal static int fr(string name)
