@@ -103,7 +103,7 @@ public class MotionVRPlusTests : IDisposable
         var server = listener.AcceptSocket();
         var scn6 = new SCN6_SocketCommunication();
         typeof(SCN6_SocketCommunication).GetField("_socket", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(scn6, client);
-        Task.Run(() =>
+        _ = Task.Run(() =>
         {
             for (var buffer = new byte[128]; server.Receive(buffer) > 0;) server.Send(Encoding.ASCII.GetBytes("OK.DONE."));
         });
