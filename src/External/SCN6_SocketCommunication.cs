@@ -18,7 +18,7 @@ namespace LorreNix.PlatformPackage
     {
         private Socket _socket;
         
-        private enum Statuss
+        private enum Status
         {
             Sending,
             WaitingOK,
@@ -67,8 +67,8 @@ namespace LorreNix.PlatformPackage
             _failureHappened = false;
             if (_socket == null)
             {
-                string connecitonStatus = await ConnectServer();
-                if (connecitonStatus != "") return connecitonStatus;
+                string connectionStatus = await ConnectServer();
+                if (connectionStatus != "") return connectionStatus;
                
             }
 

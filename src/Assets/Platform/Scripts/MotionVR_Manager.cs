@@ -741,12 +741,12 @@ namespace LorreNix.PlatformPackage
             _lastSentModifier = new LogicalModifiers(modifiers.Pitch, modifiers.Roll, modifiers.Heave, _lastSentModifier.Surge);
         }
 
-        private void SendRawDataToMotionVR(int[] cylinderLogicialValues)
+        private void SendRawDataToMotionVR(int[] cylinderLogicalValues)
         {
             string[] cylinderValuesString = new string[4];
             for (int i = 0; i < 4; i++)
             {
-                cylinderValuesString[i] = Mathf.Clamp(cylinderLogicialValues[i], _motionVRMinCylinderLength, _motionVRMaxCylinderLength).ToString("X4");
+                cylinderValuesString[i] = Mathf.Clamp(cylinderLogicalValues[i], _motionVRMinCylinderLength, _motionVRMaxCylinderLength).ToString("X4");
             }
 
             List<string> stringList = new List<string>

@@ -339,7 +339,7 @@ namespace LorreNix.PlatformPackage
                 string name = "";
 
                 int ret = -1;
-                while ((ret = fr(name)) == 0)
+                while ((ret = MatchPlatformName(name)) == 0)
                 {
                     name += ((char)serialPort.ReadByte()).ToString();
                 }
@@ -400,7 +400,7 @@ namespace LorreNix.PlatformPackage
                 {
                     Debug.Log("[StaticVR] Left platform found at " + portName);
                 }
-                _leftPlatform.Intialisation(serialPort, portName);
+                _leftPlatform.Initialisation(serialPort, portName);
             }
             else if (_rightPlatform.GetPlatformName() == platformName && !_rightPlatform.IsPortOpen())
             {
@@ -408,7 +408,7 @@ namespace LorreNix.PlatformPackage
                 {
                     Debug.Log("[StaticVR] Right platform found at " + portName);
                 }
-                _rightPlatform.Intialisation(serialPort, portName);
+                _rightPlatform.Initialisation(serialPort, portName);
             }
             else
             {
@@ -629,12 +629,12 @@ namespace LorreNix.PlatformPackage
 
             for (int i = Singleton<StaticVR_Manager>.Instance.centerOfGravityList.Count - 1; i >= 0; i--)
             {
-                float coefWeigth = 1 - (float)(DateTime.Now - Singleton<StaticVR_Manager>.Instance.centerOfGravityList[i].Item1).TotalSeconds / Singleton<StaticVR_Manager>.Instance.smoothnessDuration;
+                float coefWeight = 1 - (float)(DateTime.Now - Singleton<StaticVR_Manager>.Instance.centerOfGravityList[i].Item1).TotalSeconds / Singleton<StaticVR_Manager>.Instance.smoothnessDuration;
 
-                if (coefWeigth > 0)
+                if (coefWeight > 0)
                 {
-                    totalCoef += coefWeigth;
-                    smoothCog += coefWeigth * Singleton<StaticVR_Manager>.Instance.centerOfGravityList[i].Item2;
+                    totalCoef += coefWeight;
+                    smoothCog += coefWeight * Singleton<StaticVR_Manager>.Instance.centerOfGravityList[i].Item2;
                 }
             }
 
@@ -659,7 +659,8 @@ namespace LorreNix.PlatformPackage
             _staticVRResearchThreadController?.StopThread();
         }
 
-        internal static int fr(string name)
+        // -1: no plate's name, 0: the start of one (read on), 1: the left plate, 2: the right one
+        internal static int MatchPlatformName(string name)
         {
             if (name.Length > 50)
             {

@@ -252,7 +252,7 @@ namespace LorreNix.PlatformPackage
 		/// </summary>
 		/// <param name="serialPort">Platform serial port</param>
 		/// <param name="portName">COMX</param>
-		public void Intialisation(SerialPort serialPort, string portName)
+		public void Initialisation(SerialPort serialPort, string portName)
 		{
 			//Reset
 			_timeBaseLine				= -1;
