@@ -26,7 +26,7 @@ namespace MCT
 		public void SetNorms() {
 			var ageRange = Singleton<Variables>.Instance.AgeRange;
 
-			for (int i = 0; i < 6; i++) {
+			for (int i = 0; i < Variables.ConditionNumber; i++) {
 				_reactionTimeLeftNorm.SetValueAt(i, Variables.GetNorm(ageRange, ResultSection.ReactionTime_Left, i));
 				_reactionTimeRightNorm.SetValueAt(i, Variables.GetNorm(ageRange, ResultSection.ReactionTime_Right, i));
 				_velocityTopNorm.SetValueAt(i, Variables.GetNorm(ageRange, ResultSection.MeanVelocity_Top, i));

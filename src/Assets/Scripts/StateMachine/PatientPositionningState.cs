@@ -58,7 +58,7 @@ namespace MCT.StateMachine
         public static bool PatientIsInPosition()
         {
             var weightSymmetry = Singleton<Variables>.Instance.Symmetry;
-            return Mathf.Abs(weightSymmetry) <= 10f / 100f;
+            return Mathf.Abs(weightSymmetry) <= Variables.MaxSymmetryDifference;
         }
     }
 }

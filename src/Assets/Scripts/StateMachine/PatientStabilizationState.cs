@@ -103,8 +103,8 @@ namespace MCT.StateMachine
             var velocity = Computer.ComputeVelocitiesTopBottom(records, startTime, endTime);
 
             // Adjust times
-            float reactionTime = Mathf.Max(0, startTime - 0.5f);
-            float endPhaseTime = endTime - .5f;
+            float reactionTime = Mathf.Max(0, startTime - Pretesting.Duration);
+            float endPhaseTime = endTime - Pretesting.Duration;
 
             return new OneFootResult()
             {
@@ -150,8 +150,8 @@ namespace MCT.StateMachine
         bool WasLastConditionAndTrial()
         {
             return
-                _sharedData.CurrentConditionIndex == 5
-                && _sharedData.CurrentTrialIndex == 2;
+                _sharedData.CurrentConditionIndex == Variables.ConditionNumber - 1
+                && _sharedData.CurrentTrialIndex == Variables.TrialNumber - 1;
         }
 
         bool StabilizationTimeIsOver()

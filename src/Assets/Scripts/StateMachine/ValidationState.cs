@@ -19,7 +19,7 @@ namespace MCT.StateMachine
             _sharedData.ValidationPopup.RedoButtonOnClick.AddListener(OnRedoClicked);
             _sharedData.ValidationPopup.ValidateButtonOnClick.AddListener(OnValidateClicked);
 
-            _sharedData.ValidationPopup.SetNextTranslationInfo(_sharedData.GetNextTranslationInfo(), _sharedData.CurrentTrialIndex == null ? null : (_sharedData.CurrentTrialIndex + 1) % 3);
+            _sharedData.ValidationPopup.SetNextTranslationInfo(_sharedData.GetNextTranslationInfo(), _sharedData.CurrentTrialIndex == null ? null : (_sharedData.CurrentTrialIndex + 1) % Variables.TrialNumber);
 
             _sharedData.ValidationPopup.Show();
 
