@@ -68,7 +68,7 @@ namespace LorreNix.PlatformPackage
                     float xAxis = 1 - (float)(DateTime.Now - keyValue.Item1).TotalSeconds / 10;
 
                     // Getting the Y Axis (-1 => 1 : weight in kg) and normalizing it (0 => 1)
-                    float yAxis = (float)keyValue.Item2 / 2 + 0.5f;
+                    float yAxis = keyValue.Item2 / 2 + 0.5f;
 
                     points.Add(new Vector2(xAxis, float.IsNaN(yAxis) ? 0 : yAxis));
                 }

@@ -231,19 +231,18 @@ namespace LorreNix.PlatformPackage
                             {
                                 foreach (string portName in ports)
                                 {
-                                    string serialPortName = portName;
-                                    if (!_serialPortThreads.ContainsKey(serialPortName))
+                                    if (!_serialPortThreads.ContainsKey(portName))
                                     {
-                                        Thread serialPortThread = new Thread(() => SearchForPlatform(serialPortName));
+                                        Thread serialPortThread = new Thread(() => SearchForPlatform(portName));
 
-                                        if (!_serialPortThreads.ContainsKey(serialPortName))
+                                        if (!_serialPortThreads.ContainsKey(portName))
                                         {
-                                            _serialPortThreads.Add(serialPortName, serialPortThread);
+                                            _serialPortThreads.Add(portName, serialPortThread);
                                             serialPortThread.Start();
                                         }
                                         else if (verbose)
                                         {
-                                            Debug.LogWarning("[StaticVR] Micro thread already opened on port : " + serialPortName);
+                                            Debug.LogWarning("[StaticVR] Micro thread already opened on port : " + portName);
                                         }
                                     }
                                 }

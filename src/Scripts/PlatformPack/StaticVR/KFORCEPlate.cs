@@ -415,8 +415,7 @@ namespace LorreNix.PlatformPackage
 				return 0;
 			}
 
-			var resultat = kalmanFilter.PredictWithoutChange(date);
-			return resultat.x;
+			return kalmanFilter.PredictWithoutChange(date).x;
 		}
 
 		private TickInformation GetTickInformationFromKalman(DateTime date)
