@@ -11,7 +11,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // The player's MCT scene against the device stand-ins (10 kg on each plate sensor): a trial from the Start click,
-// then the flow of issue 3 (validate, redo, interruption, autovalidation, the last trial to End) and the quit once it is left.
+// then the flow between trials (validate, redo, interruption, autovalidation, the last trial to End) and the quit once it is left.
 public class MCTFlowTests : IDisposable
 {
     readonly DeviceRig _rig = new DeviceRig(10);
